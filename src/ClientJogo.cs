@@ -29,6 +29,9 @@ public class ClientJogo : MonoBehaviour {
 	private Task taskConnect;
 	private int alive;
 
+	//endereço do servidor; vazio usa o ip da maquina (getLocalIp)
+	public string serverAddress;
+
 	// singleton
 	public static ClientJogo singleton {
 		get;
@@ -60,7 +63,7 @@ public class ClientJogo : MonoBehaviour {
 			return;
 		} else {
 			if(updated){
-				if(this.task == null || this.task.Status != TaskStatus.Running){
+				if(this.task == null || this.task.IsCompleted){
 					Debug.Log("Entrou aqui!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
 					task = Task.Run(() => { HandleMultiplayerCommands(); });
 				}
@@ -96,8 +99,9 @@ public class ClientJogo : MonoBehaviour {
 	private void Connect() {
 		try {
 		  conn = new TcpClient(); 
-		  Debug.Log(getLocalIp());
-		  conn.Connect(getLocalIp(), 9090); 
+		  string ip = string.IsNullOrEmpty(serverAddress) ? getLocalIp() : serverAddress;
+		  Debug.Log(ip);
+		  conn.Connect(ip, 9090); 
 		  Debug.Log("Connected"); 
 		  stream = conn.GetStream(); 
 		  connected = true;
@@ -219,13 +223,18 @@ public class ClientJogo : MonoBehaviour {
 	    Byte[] buffer = new Byte[bufferSize];
 
 	    try {
+			//o ACK já espera o mutex antes do envio, senão o OK pode chegar antes dele e se perder
+			Threading.ManualResetEventSlim waiting = new Threading.ManualResetEventSlim();
+			Task ack = Task.Run(() => { waiting.Set(); ACK(); });
+			waiting.Wait(TimeSpan.FromSeconds(1));
+			Threading.Thread.Sleep(1);
 			//codifica a mensagem 
 			Byte[] data = System.Text.Encoding.ASCII.GetBytes(message); 
 			//envia a mensagem
 			stream.Write(data, 0, data.Length);
 			stream.Flush();
 			Debug.Log("Mensagem enviada: " + message);
-			if(Task.Run(() => ACK()).Wait(TimeSpan.FromSeconds(1))){
+			if(ack.Wait(TimeSpan.FromSeconds(1))){
 				Debug.Log("ACK recebido");
 			} else {
 				Debug.Log("Timed out");
@@ -309,25 +318,8 @@ public class ClientJogo : MonoBehaviour {
 	    try {
 			string message = "COMMAND ATTACK " + target + " FROM " + island + " WITH " + qtd + "\n";
 			Debug.Log(message);
-			//codifica a mensagem 
-			Byte[] data = System.Text.Encoding.ASCII.GetBytes(message); 
-			//envia a mensagem
-			stream.Write(data, 0, data.Length);
-			stream.Flush();
-			int bytes = 0;
-			Task<int> task = Task.Run(()=>{return stream.Read(buffer, 0, buffer.Length);});
-			if(task.Wait(TimeSpan.FromSeconds(1))){
-				bytes = task.Result;
-			} else {
-				Debug.Log("Timed out");
-				throw (new Exception("Timed out"));
-			}
-			string response = System.Text.Encoding.ASCII.GetString(buffer, 0, bytes); 
-			if(response.Equals("OK\n")) {
-				Debug.Log("Mensagem recebida com sucesso!");		
-			}else{
-				Debug.Log("Erro: mensagem recebida do servidor inválida");
-			}
+			//a resposta chega pelo listener, que lê o stream (uma leitura aqui roubaria a próxima linha)
+			SendMessage(message);
 	    } 
 		catch (ArgumentNullException e) {
             		Debug.Log("ArgumentNullException: {0}"); 
@@ -340,13 +332,22 @@ public class ClientJogo : MonoBehaviour {
 		}
 	}
 
+	//hash da senha, o mesmo em toda execução (string.GetHashCode muda a cada execução)
+	public static string PasswordHash(string password) {
+		int hash = 0;
+		foreach(char c in password) {
+			hash = unchecked(hash * 31 + c);
+		}
+		return hash.ToString();
+	}
+
 	public bool Login(string username, string password) {
 		Debug.Log("Realizando login: " + username);
-		bool resp = Player.ValidateLogin(username, password.GetHashCode().ToString());
+		bool resp = Player.ValidateLogin(username, PasswordHash(password));
 		Debug.Log("resp================= " + resp.ToString());
 		if(resp){
 			//envia login para o servidor
-			string message = "LOGIN " + username + " " + password.GetHashCode().ToString() + "\n";
+			string message = "LOGIN " + username + " " + PasswordHash(password) + "\n";
 			SendMessage(message);
 			GameManager.singleton.actualPlayer = Player.findPlayer(username);
 		}
@@ -356,7 +357,7 @@ public class ClientJogo : MonoBehaviour {
 	public bool Register(string username, string password){
 		Debug.Log(username);
 		bool resp;
-		GameManager.singleton.actualPlayer = new Player(username, password.GetHashCode().ToString(), out resp);
+		GameManager.singleton.actualPlayer = new Player(username, PasswordHash(password), out resp);
 		if(resp){
 			string message ="REGISTER " + JsonUtility.ToJson(GameManager.singleton.actualPlayer) + "\n";
 			SendMessage(message);

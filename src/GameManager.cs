@@ -94,6 +94,7 @@ public class GameManager : MonoBehaviour
 	
 	public void SaveGameState2(){
 		string updateGame = Player.ToJson();
-		ClientJogo.singleton.SendMessage2("GAMESTATE " + updateGame + "\n");
+		//o OK chega pelo listener; SendMessage2 lê o stream e só serve dentro do listener
+		ClientJogo.singleton.SendMessage("GAMESTATE " + updateGame + "\n");
 	}
 }

@@ -169,7 +169,7 @@ public class IslandController : MonoBehaviour {
 		string p = "Teste";
 		int i = 0;
 		string m = "ATTACK " + p + 0 + i + " FROM " + indiceI + "\n";
-		GameManager.singleton.SendMessage(m);
+		ClientJogo.singleton.SendMessage(m);
 	}
 
 	public void SetUIResourcesValues(){

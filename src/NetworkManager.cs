@@ -13,6 +13,9 @@ public class NetworkManager : MonoBehaviour
 
     public bool isAtStartup = true;
 
+    // Address of the server that SetupClient connects to.
+    public string serverAddress = "192.168.0.12";
+
     void Awake()
     {
         SetupClient();
@@ -95,7 +98,7 @@ public class NetworkManager : MonoBehaviour
         // Only the Connect handler is registered, so OnError and OnDisconnected are never wired to
         // this client.
         myClient.RegisterHandler(MsgType.Connect, OnConnected);
-        myClient.Connect("192.168.0.12", 8080);
+        myClient.Connect(serverAddress, 8080);
         Debug.Log("Tentativa de conexão feita");
     }
 
