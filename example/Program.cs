@@ -30,7 +30,9 @@ public static class Program
         while (!lines.IsCompleted)
         {
             Engine.Frame();
-            if (lines.TryTake(out string line, 33)) Apply(line);
+            if (!lines.TryTake(out string line, 33)) continue;
+            try { Apply(line); }
+            catch (Exception e) { Console.WriteLine("Não foi possível: " + line + " (" + (e.InnerException ?? e).Message + ")"); }
         }
     }
 

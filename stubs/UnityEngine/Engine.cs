@@ -131,7 +131,7 @@ namespace UnityEngine
 
         static IEnumerable<Component> Running()
         {
-            return ActiveObjects.SelectMany(o => o.components.ToList()).Where(c => !(c is Transform) && c.gameObject.components.Contains(c));
+            return ActiveObjects.SelectMany(o => o.components.ToList());
         }
 
         /// <summary>Runs one frame: Start, Update and OnGUI of every component, then Destroy and LoadScene.</summary>
