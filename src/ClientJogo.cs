@@ -223,7 +223,7 @@ public class ClientJogo : MonoBehaviour {
 	    Byte[] buffer = new Byte[bufferSize];
 
 	    try {
-			//o ACK já espera o mutex antes do envio, senão o OK pode chegar antes dele e se perder
+			//o ACK tem de já esperar o mutex quando o OK chegar (senão o listener o retoma e o ACK se perde): começa antes do envio
 			Threading.ManualResetEventSlim waiting = new Threading.ManualResetEventSlim();
 			Task ack = Task.Run(() => { waiting.Set(); ACK(); });
 			waiting.Wait(TimeSpan.FromSeconds(1));
