@@ -154,6 +154,10 @@ public class GameTests : IDisposable
         dan.ether = 7;
         Do("click IslandController.SaveGameState");
         Until(() => server.savedGameState.Contains("\"ether\":7"));
+        dan.ether = 8;
+        Do("click GameManager.SaveGameState2");
+        Assert.Contains("\"ether\":8", server.savedGameState);
+        Assert.True(ClientJogo.singleton.connected);
     }
 
     [Fact]
