@@ -107,6 +107,7 @@ public class ClientJogo : MonoBehaviour {
 		  connected = true;
 		}catch(Exception e) {
 		  Debug.Log("Error..... " + e.StackTrace);
+		  conn.Close();
 		}
 	}
 
@@ -193,6 +194,7 @@ public class ClientJogo : MonoBehaviour {
 					listening = false;
 					break;
 				}
+				mutexOK.ReleaseMutex();
 			}
 		
 		  } catch(System.IO.IOException ioe){ 
@@ -380,7 +382,17 @@ public class ClientJogo : MonoBehaviour {
 			stream.Write(data, 0, data.Length);
 			stream.Flush();
 			int bytes = 0;
-			Task<int> task = Task.Run(()=>{return stream.Read(buffer, 0, buffer.Length);});
+			//lê a linha inteira, byte a byte: o estado pode passar do buffer ou chegar em partes, e o que vem depois é do listener
+			Task<int> task = Task.Run(()=>{
+				MemoryStream line = new MemoryStream();
+				int b;
+				while((b = stream.ReadByte()) != -1){
+					line.WriteByte((byte)b);
+					if(b == '\n') break;
+				}
+				buffer = line.ToArray();
+				return buffer.Length;
+			});
 			if(task.Wait(TimeSpan.FromSeconds(1))){
 				bytes = task.Result;
 			} else {

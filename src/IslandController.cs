@@ -36,7 +36,7 @@ public class IslandController : MonoBehaviour {
 		Debug.Log(actualIsland.maxWood);
 		if(actualIsland.maxWood - actualIsland.extractedWood < 1000) {
 			Instantiate(forest5Prefab, forestPosition.position, forestPosition.rotation);	
-		}else if(actualIsland.maxWood - actualIsland.extractedWood > 1000) {
+		}else if(actualIsland.maxWood - actualIsland.extractedWood >= 1000) {
 			Instantiate(forest10Prefab, forestPosition.position, forestPosition.rotation);	
 		}
 	}

@@ -92,8 +92,12 @@ public class NetworkManager : MonoBehaviour
 
     public void SetupClient()
     {
-        // Each call replaces myClient, so pressing C again starts a fresh client, and the earlier
-        // one is neither disconnected nor kept.
+        // Each call replaces myClient, so pressing C again starts a fresh client once the earlier
+        // one is disconnected.
+        if(myClient != null)
+        {
+            myClient.Disconnect();
+        }
         myClient = new NetworkClient();
         // Only the Connect handler is registered, so OnError and OnDisconnected are never wired to
         // this client.

@@ -51,9 +51,7 @@ public class ResourcesUI : MonoBehaviour
             foreach(string s in CommandsList)
             {
                 GUI.Label(new Rect(900,350+y,150,100), s);
-                // Labels are only 2 pixels apart inside a 100-pixel rect, so consecutive commands
-                // overlap on screen.
-                y += 2;
+                y += 20;
             }
         }
     }

@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -95,9 +97,13 @@ public class GameTests : IDisposable
         Until(() => server.savedGameState != null);
         Assert.Equal(11, bob.islands[0].woodWorker);
         Assert.Contains("\"woodWorker\":11", server.savedGameState);
+        bob.islands.AddRange(Enumerable.Range(0, 25).Select(i => new Island()));
+        Do("click GameManager.SaveGameState2");
+        Assert.True(server.savedGameState.Length > 4096);
 
         StartClient();
         Assert.Equal(11, Player.findPlayer("bob").islands[0].woodWorker);
+        Assert.Equal(26, Player.findPlayer("bob").islands.Count);
         Enter("bob", "wrong", "Login");
         Enter("bob", "other", "Register");
         Assert.False(GameManager.singleton.ValidatedLogin);
@@ -122,6 +128,28 @@ public class GameTests : IDisposable
 
         Do("click IslandController.AttackIsland");
         Until(() => Log().Contains("OCORREU UM ERRO DE CÓDIGO: ATTACK"));
+        Assert.True(ClientJogo.singleton.connected);
+    }
+
+    [Fact]
+    public void LineOfUnknownKindFromServerIsSkipped()
+    {
+        server.Stop();
+        TcpListener fake = new TcpListener(IPAddress.Loopback, 9090);
+        fake.Start();
+        Task.Run(() =>
+        {
+            using TcpClient client = fake.AcceptTcpClient();
+            fake.Stop();
+            StreamReader read = new StreamReader(client.GetStream());
+            StreamWriter send = new StreamWriter(client.GetStream()) { AutoFlush = true };
+            read.ReadLine();
+            send.Write("NOT FOUND\nHELLO\n");
+            while (read.ReadLine() != null) send.Write("OK\n");
+        });
+        Until(() => Log().Contains("inválida: HELLO"));
+        Enter("fay", "pw", "Register");
+        Assert.DoesNotContain("Timed out", Log());
         Assert.True(ClientJogo.singleton.connected);
     }
 

@@ -37,6 +37,8 @@ namespace UnityEngine.Networking
             catch (SocketException) { }
         }
 
+        public void Disconnect() { connection?.Close(); }
+
         internal void Deliver(short msgType)
         {
             Engine.messages.Enqueue(() =>
