@@ -115,7 +115,6 @@ public class ClientJogo : MonoBehaviour {
 	
 
 	public void HandleMultiplayerCommands(){
-		Byte[] data = new Byte[bufferSize]; 
 		String read;
 		StreamReader reader = new StreamReader(stream);
 		Debug.Log("thread: " + alive);
@@ -222,8 +221,6 @@ public class ClientJogo : MonoBehaviour {
 
 	//envia mensagem e verifica se o ack chegou
 	public void SendMessage(string message) {
-	    Byte[] buffer = new Byte[bufferSize];
-
 	    try {
 			//o ACK tem de já esperar o mutex quando o OK chegar (senão o listener o retoma e o ACK se perde): começa antes do envio
 			Threading.ManualResetEventSlim waiting = new Threading.ManualResetEventSlim();
@@ -316,7 +313,6 @@ public class ClientJogo : MonoBehaviour {
 	}
 
 	public void AttackMessage(int island, string target, int qtd){
-		Byte[] buffer = new Byte[bufferSize];
 	    try {
 			string message = "COMMAND ATTACK " + target + " FROM " + island + " WITH " + qtd + "\n";
 			Debug.Log(message);

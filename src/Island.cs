@@ -92,7 +92,6 @@ public class Island
 			food = Mathf.Clamp(food + (int)auxFood, 0, maxFood); 
 			auxFood = 0;
 		}
-		int pop = getActualPopulation();
 	}
 
 	public void AttackCommand() {
@@ -169,7 +168,6 @@ public class Island
 	public void SufferingAttackCommand() {
 		if(!underAttack){
 			underAttack = true;
-			System.Random rnd = new System.Random();
 		}
 	}
 

@@ -219,11 +219,7 @@ public class Player
 
     public static string ToJson()//converte a estrutura de jogadores para JSON
     {
-        // The round trip into p is discarded, and only the json string is returned.
-        string json = JsonUtility.ToJson(players);
-        MyDictionary p = JsonUtility.FromJson<MyDictionary>(json);
-
-        return json;
+        return JsonUtility.ToJson(players);
     }
 
     public static bool FromJson(string json)//carrega a estrutura de jogadores pelo JSON
